@@ -19,6 +19,7 @@ namespace ApplicationSettings
 	using System.Threading;
 	using RPCLibrary;
 	using System.Diagnostics;
+	using System.Web;
 
 	public partial class App : Application
 	{

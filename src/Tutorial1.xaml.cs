@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ApplicationSettings
+{
+    public partial class Tutorial1 : UserControl
+    {
+        public MainPage mMainPage;
+
+        public Tutorial1()
+        {
+            InitializeComponent();
+        }
+
+        private void Button_Tap_1(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            // mMainPage must be set by the creator before a tap, or this throws.
+            mMainPage.LoadMainPage();
+        }
+    }
+}
