@@ -151,7 +151,7 @@ namespace Microsoft.Phone.Shell
         {
             var pivot = Shown().Select(shown => shown.Element).OfType<Pivot>().FirstOrDefault();
             var item = pivot?.Items.OfType<PivotItem>().FirstOrDefault(pivotItem => (pivotItem.Header as string) == header);
-            if (inBackground || item == null)
+            if (item == null)
                 return "No pivot item to swipe to: " + header;
             pivot.SelectedItem = item;
             return null;
