@@ -69,7 +69,7 @@ namespace ApplicationSettings
 		private void Application_Activated(object sender, ActivatedEventArgs e)
 		{
 			// Called before the state refresh so the RPC server is running again after returning
-			// from the background; each activation adds a fresh worker.
+			// from the background; an activation after a deactivation starts a fresh worker.
 			SettingsService.Instance.ActivateRPC();
 
 			// Re-reads every value from the connector because the IMS state may have changed while
@@ -465,16 +465,16 @@ namespace ApplicationSettings
 		public void ActivateRPC()
 		{
 			// A stopped worker is set to null by DeactivateRPC, so each activation gets a new one.
-			// Calling this twice without deactivating reuses the busy worker, and RunWorkerAsync
-			// then throws.
+			// While a worker runs, as when Init has started it on a reactivation, nothing more is
+			// started.
 			if (rpcWorker == null)
 			{
 				rpcWorker = new BackgroundWorker();
-			}
 
-			// rpcDoneEvent is set only after ExecuteRpcServer returns; DeactivateRPC waits for it.
-			rpcWorker.DoWork += (o, args) => {m_Connector.ExecuteRpcServer(); rpcDoneEvent.Set();};
-			rpcWorker.RunWorkerAsync();
+				// rpcDoneEvent is set only after ExecuteRpcServer returns; DeactivateRPC waits for it.
+				rpcWorker.DoWork += (o, args) => {m_Connector.ExecuteRpcServer(); rpcDoneEvent.Set();};
+				rpcWorker.RunWorkerAsync();
+			}
 		}
 
 		private void addStrings(WiFiCallingState state, string title, string description)
@@ -534,8 +534,8 @@ namespace ApplicationSettings
 			{
 				bool imsStateValue = this.m_Connector.getIMSEnabled();
 
-				// first time when the get status is called
-				if (this.currentState == EnabledState.Unknown)
+				// first time when the get status is called, or no change of the user's is waiting
+				if (this.currentState == EnabledState.Unknown || !this.settingsChangeInProgress)
 				{
 					this.currentState = imsStateValue ? EnabledState.Enabled : EnabledState.Disabled;
 					this.settingsChangeInProgress = false;

@@ -69,6 +69,7 @@ namespace ApplicationSettings.Tests
             lines = Lines(phone.Command("ims down"));
             Assert.Contains("TextBlock wifiStatusTitle \"REG92\"", lines);
             Assert.Contains("TextBlock wifiStatusDescription \"Unable to Connect\"", lines);
+            Assert.Contains("ToggleSwitch enabledToggle \"Wi-Fi Calling\" on", Lines(phone.Command("ims up")));
         }
 
         [Fact]
@@ -124,6 +125,8 @@ namespace ApplicationSettings.Tests
             phone.Command("wifi off");
             Assert.Equal(WiFiCallingState.Enabled, SettingsService.Instance.WFCCurrentState);
             Assert.Contains("TextBlock wifiStatusTitle \"Wi-Fi Turned Off\"", Lines(phone.Command("activate")));
+            // As on a reactivation after tombstoning, where Init has already started the server.
+            Assert.Null(Record.Exception(SettingsService.Instance.ActivateRPC));
             Assert.Contains("TextBlock wifiStatusTitle \"Enabled\"", Lines(phone.Command("wifi on")));
 
             int changes = 0;
