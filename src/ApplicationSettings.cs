@@ -312,9 +312,7 @@ namespace ApplicationSettings
 					// enabled state as currentState.
 					this.settingsChangeInProgress = true;
 
-					bool newState = value;
-
-					m_Connector.setIMSEnabled(newState);
+					m_Connector.setIMSEnabled(value);
 				}
 			}
 		}
